@@ -1,0 +1,7 @@
+namespace fess
+{
+	interface IAI : IActive
+	{
+		double Priority { get; }
+	}
+}

@@ -1,0 +1,10 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace fess
+{
+	interface IActive
+	{
+		bool Update(TimeSpan time);
+	}
+}

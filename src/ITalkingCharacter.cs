@@ -1,0 +1,7 @@
+namespace fess.RPG
+{
+	interface ITalkingCharacter
+	{
+		void Talk();
+	}
+}

@@ -1,0 +1,9 @@
+using Ruminate.GUI.Framework;
+
+namespace fess.Screens
+{
+	interface IUIActive : IActive
+	{
+		Widget Widget { get; }
+	}
+}
