@@ -112,7 +112,7 @@ namespace fess.Maps
                 var answers = new List<Answer>();
                 answers.Add(new Answer("Домой", () => { game.home.Activate(); }));
                 answers.Add(new Answer("Таверна", () => {game.tavern.Activate();}));
-                if (game.CemeteryQuest != FessGame.CemeteryQuestStatus.NotStarted) {
+                if (game.CemeteryQuest != FessGame.CemeteryQuestStatus.Unknown) {
                     answers.Add(new Answer("Кладбище", () => { game.cemetery.Activate(); }));
                 }
                 game.AddActivity(new Dialog(game.fess, () => {}, () => {},

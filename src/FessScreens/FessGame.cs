@@ -48,6 +48,7 @@ namespace fess
         public FessGame()
         {
             graphics = new GraphicsDeviceManager(this);
+            Content = new TmxContentManager(Services);
             Content.RootDirectory = "Content";
             IsMouseVisible = true;
         }
@@ -186,7 +187,7 @@ namespace fess
             return (float)(Rand.NextDouble()*2*Math.PI);
         }
 
-        public static Vector2 ModArg(float module, float argument)
+        public static Vector2 ModArg(this float module, float argument)
         {
             return new Vector2((float) Math.Cos(argument), (float) Math.Sin(argument))*module;
         }

@@ -120,7 +120,7 @@ namespace fess.Maps
             List<Answer> answers = new List<Answer>();
             answers.Add(new Answer("Домой", new Action(delegate() { game.home.Activate(); })));
             answers.Add(new Answer("Таверна", new Action(delegate() { game.tavern.Activate(); })));
-            if (game.CaveQuest != FessGame.CaveQuestStatus.Not)
+            if (game.CaveQuest != FessGame.CaveQuestStatus.Unknown)
                 answers.Add(new Answer("Пещера", new Action(delegate() { game.caveOut.Activate(); })));
             game.AddActivity(new Dialog(game.fess, new Action(delegate() { }), new Action(delegate() { }),
                 new Dialog.Line(game.fess, "Пора возвращаться.",

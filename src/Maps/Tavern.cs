@@ -104,8 +104,8 @@ namespace fess.Maps {
         protected override bool ExitEngaged(MapObject exit) {
             var answers = new List<Answer>();
             answers.Add(new Answer("Домой", ()=>{game.home.Activate();}));
-            if (game.CemeteryQuest!=Game.Quest.Invalid) answers.Add(new Answer("Кладбище", () => { game.cemetery.Activate(); }));
-            if (game.CaveQuest!=Game.Quest.Invalid) answers.Add(new Answer("Пещера", () => { game.caveOut.Activate(); }));
+            if (game.CemeteryQuest!=FessGame.CemeteryQuestStatus.Unknown) answers.Add(new Answer("Кладбище", () => { game.cemetery.Activate(); }));
+            if (game.CaveQuest!=FessGame.CaveQuestStatus.Unknown) answers.Add(new Answer("Пещера", () => { game.caveOut.Activate(); }));
 
             game.AddActivity(new fess.RPG.Dialog(game.fess, 
                 () => {},
