@@ -76,6 +76,10 @@ namespace fess.Tests
         {
             Widgets(gui).Clear();
             screens.Clear();
+            CemeteryQuest = CemeteryQuestStatus.Unknown;
+            CaveQuest = CaveQuestStatus.Unknown;
+            turnUndead = fireBonus = undeadBonus = false;
+            rank = 0;
             NewGame();
         }
 

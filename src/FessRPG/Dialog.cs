@@ -105,7 +105,6 @@ namespace fess.RPG
         {
             nextLine = character.Map.game.time;
             character.Map.InvokeDropMessages();
-            Update(character.Map.game.time);
         }
 
         public void Cancel()
