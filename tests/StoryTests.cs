@@ -193,6 +193,9 @@ namespace fess.Tests
                 TalkToTheEnd(game);
                 Assert.Equal(FessGame.CaveQuestStatus.Fighting, game.CaveQuest);
                 Assert.Equal(7, game.caveOut.enemiesToShow.Count);
+                game.fess.Character.Position = new Vector2(120, 1230);
+                game.Step(2);
+                Assert.False(game.IsInDialog);
                 foreach (var enemy in group)
                     enemy.DealDamage(1000, game.fess, game.time);
                 Assert.Equal(FessGame.CaveQuestStatus.Done, game.CaveQuest);
