@@ -40,11 +40,15 @@ namespace Ruminate.GUI.Framework
             widgets.Remove(widget);
         }
 
+        IEnumerable<Widget> Shown()
+        {
+            return widgets.Where(w => w.Visible).SelectMany(w => w.Shown());
+        }
+
         List<Widget> UnderMouse()
         {
             var mouse = Mouse.GetState();
-            return widgets.Where(w => w.Visible).SelectMany(w => w.Shown())
-                .Where(w => w.AbsoluteArea.Contains(mouse.X, mouse.Y)).ToList();
+            return Shown().Where(w => w.AbsoluteArea.Contains(mouse.X, mouse.Y)).ToList();
         }
 
         public bool HasMouse
@@ -70,7 +74,7 @@ namespace Ruminate.GUI.Framework
         public void Draw()
         {
             batch.Begin();
-            foreach (var widget in widgets.Where(w => w.Visible).SelectMany(w => w.Shown()))
+            foreach (var widget in Shown())
                 widget.Draw(batch, skin, text);
             batch.End();
         }

@@ -146,6 +146,12 @@ namespace fess.Maps
             fadeAction = action;
         }
 
+        /// <summary>0 when the fade starts, 1 when the screen is black, 2 when it is clear again.</summary>
+        double FadeProgress
+        {
+            get { return (game.time - fadeStart.Value).TotalSeconds / FadeSeconds; }
+        }
+
         public void InvokeDropMessages()
         {
             if (DropMessages != null)
@@ -175,13 +181,13 @@ namespace fess.Maps
             }
             if (!game.IsInDialog)
                 Interact(fess);
-            if (fadeStart != null && (game.time - fadeStart.Value).TotalSeconds >= FadeSeconds && fadeAction != null)
+            if (fadeStart != null && FadeProgress >= 1 && fadeAction != null)
             {
                 var action = fadeAction;
                 fadeAction = null;
                 action();
             }
-            if (fadeStart != null && (game.time - fadeStart.Value).TotalSeconds >= FadeSeconds * 2)
+            if (fadeStart != null && FadeProgress >= 2)
                 fadeStart = null;
             return true;
         }
@@ -275,7 +281,7 @@ namespace fess.Maps
                     drawables.RemoveAt(i--);
             if (fadeStart != null)
             {
-                var darkness = 1 - Math.Abs(1 - (game.time - fadeStart.Value).TotalSeconds / FadeSeconds);
+                var darkness = 1 - Math.Abs(1 - FadeProgress);
                 batch.Draw(blank, game.GraphicsDevice.Viewport.Bounds, null, Color.Black * (float)darkness, 0, Vector2.Zero, SpriteEffects.None, 0);
             }
             batch.End();
