@@ -104,6 +104,9 @@ namespace fess.Tests
                 Assert.Equal(5, game.tavern.enemiesToShow.Count);
                 Assert.Contains(game.tavern.characters.OfType<Atlika>().Single(), game.tavern.enemiesToShow);
                 Assert.DoesNotContain(guest, game.tavern.enemiesToShow);
+                var said = game.tavern.messages.Count;
+                guest.DealDamage(1, game.fess, game.time);
+                Assert.Equal(said, game.tavern.messages.Count);
                 game.Step(600);
                 Assert.True(game.fess.Health < game.fess.MaxHealth);
             });

@@ -34,6 +34,9 @@ namespace fess.Tests
                 Assert.Equal(new Vector2(192, 45), passMap.MoveObject(new Vector2(192, 288), new Vector2(192, -100), 13));
                 Assert.Equal(new Vector2(45, 288), passMap.MoveObject(new Vector2(192, 288), new Vector2(-100, 288), 13));
                 Assert.Equal(new Vector2(300, 350), passMap.MoveObject(new Vector2(192, 288), new Vector2(300, 350), 13));
+                Assert.Equal(new Vector2(531, 101), passMap.MoveObject(new Vector2(527, 97), new Vector2(591, 161), 13));
+                Assert.Equal(new Vector2(542, 117), passMap.MoveObject(new Vector2(540, 115), new Vector2(542, 117), 13));
+                Assert.Equal(new Vector2(147, 92), passMap.MoveObject(new Vector2(145, 90), new Vector2(147, 92), 13));
             });
         }
     }

@@ -47,7 +47,7 @@ namespace fess
                     var addFrac = (crosspos - position.X)*Math.Sign(direction.X)/Math.Abs(direction.X);
                     if (!passHoriz[crossx, t.Y])
                         frac = Math.Min(frac, addFrac);
-                    var midY = position.Y + direction.Y*frac;
+                    var midY = position.Y + direction.Y*Math.Max(0, addFrac);
                     var tileyb = Math.Min(size.Y - 1, (int)Math.Ceiling((midY + objectRadius)/tileSize.Y) - 1);
                     var tileya = Math.Max(0, (int)Math.Floor((midY - objectRadius)/tileSize.Y));
                     if ((tileyb > t.Y && !passHoriz[crossx, t.Y + 1]) || (tileya < t.Y && !passHoriz[crossx, t.Y - 1]))
@@ -58,7 +58,7 @@ namespace fess
                     int crossy = t.Y + (isDownCrossing ? 1 : 0);
                     float crosspos = crossy * tileSize.Y + objectRadius * -Math.Sign(direction.Y);
                     var addFrac = (crosspos - position.Y) * Math.Sign(direction.Y) / Math.Abs(direction.Y);
-                    var midX = position.X + direction.X*addFrac;
+                    var midX = position.X + direction.X*Math.Max(0, addFrac);
                     var tilexb = Math.Min(size.X - 1, (int)Math.Ceiling((midX + objectRadius)/tileSize.X) - 1);
                     var tilexa = Math.Max(0, (int)Math.Floor((midX - objectRadius)/tileSize.X));
                     if (!passVert[t.X, crossy] || ((tilexb > t.X && !passVert[t.X + 1, crossy]) || (tilexa < t.X && !passVert[t.X - 1, crossy])))

@@ -86,6 +86,7 @@ namespace fess.Maps {
         }
 
         void RedAlert() {
+            if (enemiesToShow.Contains(owner)) return;
             owner.Say("Неясыть буянит, пора его УПОКОИТЬ!", 0, 0);
             foreach (var guard in tavernGuards) {
                 ChangeFaction(guard, true);
