@@ -66,7 +66,7 @@ namespace fess.Graphics
         public WalkingCharacter(SpriteSheet sheet)
         {
             this.sheet = sheet;
-            deadDepth = 0.99f - 0.0001f * (float)Misc.Rand.NextDouble() - 0.001f;
+            deadDepth = VisResources.GroundMarksDepth - 0.0001f * (float)Misc.Rand.NextDouble() - 0.001f;
         }
 
         public bool Draw(SpriteBatch batch, Rectangle view, TimeSpan time)
@@ -125,7 +125,7 @@ namespace fess.Graphics
 
         private float GetDepth(Rectangle view)
         {
-            return -(lastStepPos.Y - view.Y) / view.Height / 1000f + 0.5f;
+            return -(lastStepPos.Y - view.Y) / view.Height / 1000f + VisResources.CharDepth;
         }
 
         private int GetDirection()

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
+using fess.Maps;
 
 namespace fess.Graphics
 {
@@ -163,7 +164,7 @@ namespace fess.Graphics
             this.color = color;
             this.expand = expand;
             this.variant = Misc.Rand.Next(sheet.Frames);
-            this.depth = 0.99f - (float) Misc.Rand.NextDouble() * 0.0001f;
+            this.depth = VisResources.GroundMarksDepth - (float) Misc.Rand.NextDouble() * 0.0001f;
             this.scale = scale == 0f ? (float) Misc.Rand.NextDouble() * 0.5f + 0.1f : scale;
             this.rotation = (float) (2 * Math.PI * Misc.Rand.NextDouble());
         }

@@ -101,9 +101,9 @@ namespace fess.RPG
 
         public void Fireball(Vector2 target)
         {
-            if ((map.game.time - lastAttack).TotalSeconds > 1 / speed / 10.0 && mana > 10)
+            if ((map.game.time - lastAttack).TotalSeconds > 1 / speed / 10.0 && mana > FessGame.FireballCost)
             {
-                mana -= 10;
+                mana -= FessGame.FireballCost;
                 Vector2 dir = target - character.Position;
                 character.Direction = dir;
                 int damage = 10 + this.Level + (this == map.game.fess && map.game.fireBonus ? 3 : 0);
@@ -114,9 +114,9 @@ namespace fess.RPG
 
         public void FireArrow(Vector2 target)
         {
-            if ((map.game.time - lastAttack).TotalSeconds > 1 / speed / 10.0 && mana > 5)
+            if ((map.game.time - lastAttack).TotalSeconds > 1 / speed / 10.0 && mana > FessGame.FireArrowCost)
             {
-                mana -= 5;
+                mana -= FessGame.FireArrowCost;
                 Vector2 dir = target - character.Position;
                 character.Direction = dir;
                 int damage = 5 + this.Level + (this == map.game.fess && map.game.fireBonus ? 3 : 0);
@@ -235,10 +235,10 @@ namespace fess.RPG
         {
             if (hostile)
             {
-                if (Map.game.fess.Mana >= 7)
+                if (Map.game.fess.Mana >= FessGame.TurnUndeadCost)
                 {
                     hostile = false;
-                    Map.game.fess.Mana -= 7;
+                    Map.game.fess.Mana -= FessGame.TurnUndeadCost;
                     DropAIs();
                     this.Map.ChangeFaction(this, false);
                     if (Map.game.undeadBonus)

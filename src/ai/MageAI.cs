@@ -55,14 +55,14 @@ namespace fess {
 
      move.Update(time);
      
-     if (me.Mana>=5) {
+     if (me.Mana>=FessGame.FireArrowCost) {
        RPG.ActionCharacter target = null;
        
        bool big = false;
        foreach (var opponent in me.Map.GetFaction(!enemy)) {
          if (!opponent.Dead && CanShoot(me.Character.Position, opponent.Character.Position)) {
            target = opponent;
-           if (me.Mana<10) break;
+           if (me.Mana<FessGame.FireballCost) break;
            var closest = me.Map.GetClosestTarget(opponent.Character.Position, !enemy);
            if (closest!=null&&(closest.Character.Position-opponent.Character.Position).Length()<=100) continue;
            big = true;
