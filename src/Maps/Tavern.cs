@@ -37,52 +37,52 @@ namespace fess.Maps {
                     from mo in map.ObjectLayers["stuff"].MapObjects
                     where mo.Type == "attack"
                     select mo.Bounds.Center.ToVector2();
-        var placeU = placePoints.ToList();
-        var directionU = directionPoints.ToList();
+        var places = placePoints.ToList();
+        var directions = directionPoints.ToList();
         this.attackPoints = attackPoints.ToList();
-        var guarders = new string[] { "Фингон", "Неллас", "Маэглин", "Халдир" };
-        var directions = new[] { 5, 2, 3, 4, 6, 1, 1, 2, 4, 4, 4, 4 };
+        var guardNames = new string[] { "Фингон", "Неллас", "Маэглин", "Халдир" };
+        var directionIndices = new[] { 5, 2, 3, 4, 6, 1, 1, 2, 4, 4, 4, 4 };
         
             for (int i = 0; i < 4; i++) {
-                var sheet = new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/guy" + (i + 1))));
+                var character = new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/guy" + (i + 1))));
                 var look = game.Content.Load<Texture2D>("chars/generic/guy" + (i+1)+"-face");
-                var name = guarders[i];
-                ActionCharacter result;
+                var name = guardNames[i];
+                ActionCharacter guard;
                 if (i == 0) {
-                    result = new TavernOwner(sheet, look, name);
-                    owner = result;
+                    guard = new TavernOwner(character, look, name);
+                    owner = guard;
                 }
                 else
-                    result = new TavernGuy(sheet, look, name);
-                tavernGuards.Add(result);
-                AddCharacter(result, placeU[i]);
+                    guard = new TavernGuy(character, look, name);
+                tavernGuards.Add(guard);
+                AddCharacter(guard, places[i]);
                 
-                result.Character.Direction = (directionU[directions[i]-1]-result.Character.Position);
-                result.AddAI(new GotoAI(result, result.Character.Position, directionU[directions[i] - 1]));
-                result.Damage += RedAlert;
+                guard.Character.Direction = (directions[directionIndices[i]-1]-guard.Character.Position);
+                guard.AddAI(new GotoAI(guard, guard.Character.Position, directions[directionIndices[i] - 1]));
+                guard.Damage += RedAlert;
             }
-            var archangel = new RPG.Atlika(game);
-            AddCharacter(archangel, placeU[4]);
-            archangel.Character.Direction = (directionU[5] - archangel.Character.Position);
-            var atliLook = game.Content.Load<Texture2D>("chars/generic/guy1-face");
-            archangel.AddAI(new GotoAI(archangel, archangel.Character.Position, directionU[5]));
-            tavernGuards.Add(archangel);
-            archangel.Damage += RedAlert;
+            var atlika = new RPG.Atlika(game);
+            AddCharacter(atlika, places[4]);
+            atlika.Character.Direction = (directions[5] - atlika.Character.Position);
+            var guestLook = game.Content.Load<Texture2D>("chars/generic/guy1-face");
+            atlika.AddAI(new GotoAI(atlika, atlika.Character.Position, directions[5]));
+            tavernGuards.Add(atlika);
+            atlika.Damage += RedAlert;
 
 
             for (int i = 5; i < 10; i++) {
-                var sheet = new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/guy" + (i + 1))));
-                var result = new ActionCharacter(sheet, atliLook, guarders[0], 2, 2, 10, 1.0-0.1, 13);
-                AddCharacter(result, placeU[i]);
-                result.Character.Direction = (directionU[directions[i] - 1] - result.Character.Position);
-                result.Damage += RedAlert;
+                var character = new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/guy" + (i + 1))));
+                var guest = new ActionCharacter(character, guestLook, guardNames[0], 2, 2, 10, 1.0-0.1, 13);
+                AddCharacter(guest, places[i]);
+                guest.Character.Direction = (directions[directionIndices[i] - 1] - guest.Character.Position);
+                guest.Damage += RedAlert;
             }
-            var grilla = new ActionCharacter(new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/girl1"))),
-                    atliLook, guarders[0], 2, 2, 10, 1.0 - 0.1, 13);
-            AddCharacter(grilla, placeU[10]);
-            grilla.Character.Direction = (directionU[directions[10] - 1] - grilla.Character.Position);
+            var girl = new ActionCharacter(new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/girl1"))),
+                    guestLook, guardNames[0], 2, 2, 10, 1.0 - 0.1, 13);
+            AddCharacter(girl, places[10]);
+            girl.Character.Direction = (directions[directionIndices[10] - 1] - girl.Character.Position);
             
-            grilla.Damage += RedAlert;
+            girl.Damage += RedAlert;
         }
 
         void RedAlert() {

@@ -34,8 +34,8 @@ namespace fess.RPG
             get { return level; }
             set
             {
-                Double healthPart = Mana / MaxMana, manaPart = Health / MaxHealth; level = value;
-                Mana = MaxMana * healthPart; Health = MaxHealth * manaPart;
+                double manaPart = Mana / MaxMana, healthPart = Health / MaxHealth; level = value;
+                Mana = MaxMana * manaPart; Health = MaxHealth * healthPart;
             }
         }
         public double MaxHealth { get { return strength * level * 5; } }

@@ -93,8 +93,8 @@ namespace fess.RPG
                 }
                 else
                     line.speaker.GirlSay(line.message, line.picture, 0);
-                var oth = character.Map.game.fess;
-                line.speaker.Character.Direction = (line.speaker == oth ? character : oth).Character.Position -
+                var fess = character.Map.game.fess;
+                line.speaker.Character.Direction = (line.speaker == fess ? character : fess).Character.Position -
                     line.speaker.Character.Position;
             }
             return true;

@@ -8,7 +8,7 @@ namespace fess.RPG {
   class Explosion : IActive {
         //time between explosion and the first effect results
         private const float SpawnDelay = 0.15f;
-        private fess.Maps.GenericMap screen;
+        private GenericMap map;
 
         private float power;
         private ActionCharacter maker;
@@ -17,7 +17,7 @@ namespace fess.RPG {
         private Vector2 center;
 
         public Explosion(Vector2 place, float power, ActionCharacter maker, GenericMap map) {
-            this.screen = map;
+            this.map = map;
             this.power = power;
             this.maker = maker;
 
@@ -41,7 +41,7 @@ namespace fess.RPG {
             for (var i = 0; i<power/3; i++) {
                 var ang = Misc.RandAngle();
                 var direction = ((float)(Misc.Rand.NextDouble()*10)).ModArg(ang);
-                screen.activities.Add(new Projectile(center+direction, direction, power/2, false, maker, screen));
+                map.activities.Add(new Projectile(center+direction, direction, power/2, false, maker, map));
             }
 
             return false;
