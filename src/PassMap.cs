@@ -71,7 +71,7 @@ namespace fess
             return position + direction * Math.Max(0, frac);
         }
 
-        System.Collections.Generic.IEnumerable<Point> BresenhamLine(Point from, Point to)
+        IEnumerable<Point> BresenhamLine(Point from, Point to)
         {
             var dx = Math.Abs(to.X - from.X);
             var dy = Math.Abs(to.Y - from.Y);

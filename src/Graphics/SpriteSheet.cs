@@ -25,7 +25,7 @@ namespace fess.Graphics
         {
             get
             {
-                return (int) sheet.Width / spriteSize.X;
+                return sheet.Width / spriteSize.X;
             }
         }
 
@@ -33,7 +33,7 @@ namespace fess.Graphics
         {
             get
             {
-                return (int) sheet.Height / spriteSize.Y;
+                return sheet.Height / spriteSize.Y;
             }
         }
 
@@ -124,7 +124,7 @@ namespace fess.Graphics
 
         #region IDrawable Members
 
-        public bool Draw(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Rectangle view, TimeSpan time)
+        public bool Draw(SpriteBatch batch, Rectangle view, TimeSpan time)
         {
             float progress = (float) ((time - appear).TotalSeconds / fx.Duration);
             if (progress >= 0f && progress <= 1f)
@@ -171,7 +171,7 @@ namespace fess.Graphics
 
         #region IDrawable Members
 
-        public bool Draw(Microsoft.Xna.Framework.Graphics.SpriteBatch batch, Rectangle view, TimeSpan time)
+        public bool Draw(SpriteBatch batch, Rectangle view, TimeSpan time)
         {
             float progress = (float) ((time - appear).TotalSeconds / fx.Duration);
             if (progress < 0f)

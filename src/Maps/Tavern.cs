@@ -21,7 +21,7 @@ namespace fess.Maps {
         ActionCharacter owner;
         
         public Tavern(FessGame game)
-            : base(game, game.Content.Load<FuncWorks.XNA.XTiled.Map>("tavern")) {
+            : base(game, game.Content.Load<Map>("tavern")) {
                 drawObjects = true;
                 var placePoints =
                     from mo in map.ObjectLayers["stuff"].MapObjects
@@ -61,7 +61,7 @@ namespace fess.Maps {
                 guard.AddAI(new GotoAI(guard, guard.Character.Position, directions[directionIndices[i] - 1]));
                 guard.Damage += RedAlert;
             }
-            var atlika = new RPG.Atlika(game);
+            var atlika = new Atlika(game);
             AddCharacter(atlika, places[4]);
             atlika.Character.Direction = (directions[5] - atlika.Character.Position);
             var guestLook = game.Content.Load<Texture2D>("chars/generic/guy1-face");
@@ -72,13 +72,13 @@ namespace fess.Maps {
 
             for (int i = 5; i < 10; i++) {
                 var character = new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/guy" + (i + 1))));
-                var guest = new ActionCharacter(character, guestLook, guardNames[0], 2, 2, 10, 1.0-0.1, 13);
+                var guest = new ActionCharacter(character, guestLook, guardNames[0], 2, 2, 10, 0.9, 13);
                 AddCharacter(guest, places[i]);
                 guest.Character.Direction = (directions[directionIndices[i] - 1] - guest.Character.Position);
                 guest.Damage += RedAlert;
             }
             var girl = new ActionCharacter(new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/generic/girl1"))),
-                    guestLook, guardNames[0], 2, 2, 10, 1.0 - 0.1, 13);
+                    guestLook, guardNames[0], 2, 2, 10, 0.9, 13);
             AddCharacter(girl, places[10]);
             girl.Character.Direction = (directions[directionIndices[10] - 1] - girl.Character.Position);
             
@@ -108,10 +108,10 @@ namespace fess.Maps {
             if (game.CemeteryQuest!=FessGame.CemeteryQuestStatus.Unknown) answers.Add(new Answer("Кладбище", () => { game.cemetery.Activate(); }));
             if (game.CaveQuest!=FessGame.CaveQuestStatus.Unknown) answers.Add(new Answer("Пещера", () => { game.caveOut.Activate(); }));
 
-            game.AddActivity(new fess.RPG.Dialog(game.fess, 
+            game.AddActivity(new Dialog(game.fess, 
                 () => {},
                 () => {},
-                new fess.RPG.Dialog.Line(game.fess, "Куда теперь?",
+                new Dialog.Line(game.fess, "Куда теперь?",
                     answers.ToArray())
             ));
             return true;

@@ -22,10 +22,10 @@ namespace fess.RPG {
             this.maker = maker;
 
             this.center = place;
-            map.drawables.Add(new Graphics.FX(FXResources.fire1, place, 0*(float)(Math.PI*2*Misc.Rand.NextDouble()), 1.0f, map.game.time));
+            map.drawables.Add(new FX(FXResources.fire1, place, 0*(float)(Math.PI*2*Misc.Rand.NextDouble()), 1.0f, map.game.time));
             for (var i = 0; i < 7; i++) {
                 var ang = Misc.RandAngle();
-                map.drawables.Add(new Graphics.BloodSplatter(FXResources.blood, (place + (((float)Misc.Rand.NextDouble()*30).ModArg(ang))), Vector2.Zero, map.game.time + TimeSpan.FromSeconds(i*0.1), map.passMap, Color.FromNonPremultiplied(0, 0, 0, 50), false, 0.7692308f));
+                map.drawables.Add(new BloodSplatter(FXResources.blood, (place + (((float)Misc.Rand.NextDouble()*30).ModArg(ang))), Vector2.Zero, map.game.time + TimeSpan.FromSeconds(i*0.1), map.passMap, Color.FromNonPremultiplied(0, 0, 0, 50), false, 10f / 13f));
 
             }
 

@@ -18,7 +18,7 @@ namespace fess.Screens {
     const double ScrollEndPercent = 0.3;
     const float AutoScrollSpeed = 0.3f;
 
-    private fess.Maps.GenericMap map;
+    private GenericMap map;
 
     Rectangle mapView;
 
