@@ -22,13 +22,13 @@ namespace fess.Maps
 
         public Cemetery(FessGame game) : base(game, game.Content.Load<Map>("cemetery"))
         {
-            obelisk = map.ObjectLayers[0].MapObjects.FirstOrDefault(delegate(MapObject ob) { return ob.Name == "obelisk"; }).Bounds.Center.ToVector2();
+            obelisk = map.ObjectLayers[0].MapObjects.FirstOrDefault(ob => ob.Name == "obelisk").Bounds.Center.ToVector2();
             drawObjects = true;
         }
 
         List<MapObject> GetUndeads()
         {
-            return map.ObjectLayers[0].MapObjects.Where(delegate(MapObject mo) { return mo.Type == "undead" && !mo.Properties.ContainsKey("used"); }).ToList();
+            return map.ObjectLayers[0].MapObjects.Where(mo => mo.Type == "undead" && !mo.Properties.ContainsKey("used")).ToList();
         }
 
         public override void Activate()
@@ -39,10 +39,10 @@ namespace fess.Maps
             {
                 firstTime = false;
                 game.fess.Say("Обычная работа для Некроманта.\nЯ готовился к подобному весь год.", 5);
-                activities.Add(new Timed(game.time + TimeSpan.FromMinutes(1), new Action(delegate() {
+                activities.Add(new Timed(game.time + TimeSpan.FromMinutes(1), delegate {
                     if (!foundFirst)
                         game.fess.Say("Перед часовней стоит большое надгробие.\nЧем-то оно мне не нравится.\nПодойду-ка посмотрю поближе.");
-                })));
+                }));
             }
         }
 
@@ -77,7 +77,7 @@ namespace fess.Maps
                             game.fess.Say("Ага, вот и наш клиент.");
                             ActionCharacter character = WakeUndead(undead);
                             if (gamePhase == 0)
-                                character.Death += new Action(this.FirstUndeadKilled);
+                                character.Death += FirstUndeadKilled;
                         }
                     }
                 }
@@ -118,11 +118,11 @@ namespace fess.Maps
         protected override bool ExitEngaged(MapObject exit)
         {
             List<Answer> answers = new List<Answer>();
-            answers.Add(new Answer("Домой", new Action(delegate() { game.home.Activate(); })));
-            answers.Add(new Answer("Таверна", new Action(delegate() { game.tavern.Activate(); })));
+            answers.Add(new Answer("Домой", delegate { game.home.Activate(); }));
+            answers.Add(new Answer("Таверна", delegate { game.tavern.Activate(); }));
             if (game.CaveQuest != FessGame.CaveQuestStatus.Unknown)
-                answers.Add(new Answer("Пещера", new Action(delegate() { game.caveOut.Activate(); })));
-            game.AddActivity(new Dialog(game.fess, new Action(delegate() { }), new Action(delegate() { }),
+                answers.Add(new Answer("Пещера", delegate { game.caveOut.Activate(); }));
+            game.AddActivity(new Dialog(game.fess, delegate { }, delegate { },
                 new Dialog.Line(game.fess, "Пора возвращаться.",
                     answers.ToArray()
                     )));
@@ -142,7 +142,7 @@ namespace fess.Maps
         {
             get
             {
-                return characters.Where(delegate(ActionCharacter c) { return c.Dead && c is Skeleton && !(c as Skeleton).calmed; }).Count();
+                return characters.Where(c => c.Dead && c is Skeleton && !(c as Skeleton).calmed).Count();
             }
         }
 
@@ -158,7 +158,7 @@ namespace fess.Maps
                 {
                     ActionCharacter character = WakeUndead(undead);
                     secondWaveSize++;
-                    character.Death += new Action(SecondUndeadKilled);
+                    character.Death += SecondUndeadKilled;
                 }
             }
         }
@@ -187,7 +187,7 @@ namespace fess.Maps
                 {
                     count++;
                     ActionCharacter character = WakeUndead(undead);
-                    character.Death += new Action(this.UselessUndeadKilled);
+                    character.Death += UselessUndeadKilled;
                 }
             }
             game.fess.Say("Великая Тьма, во что я влип!");

@@ -294,7 +294,7 @@ namespace fess.RPG
 						if (c is Skeleton)
 						{
 							var skele = (Skeleton)c;
-							if ((lastMap is Cemetery) == false || !((Cemetery)lastMap).obeliskActive
+							if (!(lastMap is Cemetery) || !((Cemetery)lastMap).obeliskActive
                                 || skele.bloody)
 							    value.AddCharacter(c, Character.Position + Misc.RandVector(60,30), false, true);
 						}
