@@ -29,7 +29,6 @@ namespace fess.Maps
                 .Where(mo => mo.Type == "attack").Select(mo => Misc.ToVector2(mo.Bounds.Center)).ToList();
             int[] orientationIndices = new[] { 1, 2, 2, 3, 3, 4, 5 };
 
-            game.Content.Load<Texture2D>("chars/enemies/guy2-face");
             caveGroup.Add(gelmir = new ActionCharacter(new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/enemies/guy2"))),
                             game.Content.Load<Texture2D>("chars/enemies/guy2-face"), "Гельмир", 3, 0, 4, 0.09, 13));
             caveGroup.Add(new ActionCharacter(new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/enemies/guy1"))),
@@ -45,18 +44,16 @@ namespace fess.Maps
             caveGroup.Add(new ActionCharacter(new WalkingCharacter(new CharacterMovementSheet(game.Content.Load<Texture2D>("chars/enemies/girl2"))),
                             game.Content.Load<Texture2D>("chars/enemies/girl2-face"), "Даэрула", 2, 3, 3, 0.09, 13));
 
-            ActionCharacter member;
             for (int i = 0; i < caveGroup.Count; ++i) {
                 AddCharacter(caveGroup[i], placePoints[i], true, false);
                 caveGroup[i].Character.Direction =
                     orientationPoints[orientationIndices[i] - 1] - caveGroup[i].Character.Position;
-                member = caveGroup[i];
-                member.Damage += delegate() {
+                caveGroup[i].Damage += delegate() {
                         if (game.CaveQuest == FessGame.CaveQuestStatus.Began) {
                             game.CancelDialog();
                         }
                 };
-                member.Death += delegate() {
+                caveGroup[i].Death += delegate() {
                         if (caveGroup.All(c => c.Dead)) {
                             game.fess.Say("Тут целое логово подпольных магов.\nНадо немедленно сообщить Тёмному.");
                             game.CaveQuest = FessGame.CaveQuestStatus.Done;

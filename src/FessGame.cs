@@ -91,8 +91,7 @@ namespace fess
             screens.Add(adventure = new Screens.Adventure(this));
             foreach (var map in new GenericMap[] { home, cemetery, tavern, caveOut })
             {
-                var m = map;
-                map.OnActivate += () => adventure.SwitchMap(m);
+                map.OnActivate += () => adventure.SwitchMap(map);
             }
             home.Activate();
         }

@@ -137,8 +137,7 @@ namespace fess.RPG
             if (this.Dead)
                 return;
             this.map.drawables.Add(new FX(Misc.Rand.Next(2) == 0 ? FXResources.smallHit2 : FXResources.smallHit1, hitPoint, (float) Math.Atan2(hitDir.Y, hitDir.X), 1f, when));
-            Bleed(Vector2.Zero, shift * ((float) 2 + (float) Misc.Rand.NextDouble() * 3f) + Misc.ModArg((float) Misc.Rand.NextDouble() * 15f, Misc.RandAngle()), TimeSpan.Zero);
-            this.character.Direction = this.character.Direction;
+            Bleed(Vector2.Zero, shift * (2 + (float) Misc.Rand.NextDouble() * 3f) + Misc.ModArg((float) Misc.Rand.NextDouble() * 15f, Misc.RandAngle()), TimeSpan.Zero);
             this.Health = Math.Max(0, this.Health - damage);
             if (Damage != null)
                 this.Damage();
@@ -162,7 +161,7 @@ namespace fess.RPG
             mana = Math.Min(MaxMana, mana + map.game.elapsedTime.TotalSeconds * MaxMana / 20.0);
             if (behaviors.Count > 0)
             {
-                var behavior = behaviors.OrderByDescending(delegate(IAI b) { return b.Priority; }).First();
+                var behavior = behaviors.OrderByDescending(b => b.Priority).First();
                 if (!behavior.Update(time))
                     behaviors.Remove(behavior);
             }
@@ -171,12 +170,12 @@ namespace fess.RPG
 
         public void Say(string what, double waitSeconds = 0, double showSeconds = 0.0)
         {
-            Map.messages.Add(new MessageWindow(this, what, Map.game.time + TimeSpan.FromSeconds(waitSeconds), showSeconds == 0 ? what.Count(delegate(char c) { return c == '\n'; }) * 3 + 5 : showSeconds));
+            Map.messages.Add(new MessageWindow(this, what, Map.game.time + TimeSpan.FromSeconds(waitSeconds), showSeconds == 0 ? what.Count(c => c == '\n') * 3 + 5 : showSeconds));
         }
 
         public void GirlSay(string what, Texture2D pic, double waitSeconds)
         {
-            Map.messages.Add(new MessageWindow(this, what, Map.game.time + TimeSpan.FromSeconds(waitSeconds), pic, what.Count(delegate(char c) { return c == '\n'; }) * 3 + 5));
+            Map.messages.Add(new MessageWindow(this, what, Map.game.time + TimeSpan.FromSeconds(waitSeconds), pic, what.Count(c => c == '\n') * 3 + 5));
         }
 
         public void SayWithAnswers(string what, double waitSeconds, params Answer[] answers)

@@ -42,7 +42,7 @@ namespace fess.Screens
             return true;
         }
         
-        public Ruminate.GUI.Framework.Widget Widget { get { return panel; } }
+        public Widget Widget { get { return panel; } }
         public ActionCharacter Character { get { return character; } }
     }
 
@@ -95,12 +95,11 @@ namespace fess.Screens
             int pos = 0 + 17 + 72 + 1;
             foreach (var ans in answers)
             {
-                var answ = ans;
                 var button = new Button(pos, 41, 100, ans.text, w =>
                                {
                                    duration = TimeSpan.Zero;
                                    speaker.Map.game.SkipMessage();
-                                   answ.action();
+                                   ans.action();
                                });
                 pos += 100;
                 Widget.AddWidget(button);
