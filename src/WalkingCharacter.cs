@@ -104,11 +104,11 @@ namespace fess.Graphics
                 break;
             case State.Dead:
                 batch.Draw(sheet.Texture,
-                    new Vector2((float) (int) (lastStepPos.X - view.X), (float) (int) (lastStepPos.Y - view.Y)),
+                    new Vector2((int) (lastStepPos.X - view.X), (int) (lastStepPos.Y - view.Y)),
                     new Rectangle((int) (sheet.SpriteSize.X * (deadRight ? 1.4 : 1)), sheet.SpriteSize.Y * frameToShow,
                         (int) (sheet.SpriteSize.X * 0.6), sheet.SpriteSize.Y), Color.White,
                     (float) (Math.PI / 2 * (deadRight ? -1 : 1)),
-                    new Vector2((float) (deadRight ? 0 : (int) (sheet.SpriteSize.X * 0.6)), sheet.SpriteSize.Y / 2),
+                    new Vector2(deadRight ? 0 : (int) (sheet.SpriteSize.X * 0.6), sheet.SpriteSize.Y / 2),
                     1, SpriteEffects.None, deadDepth);
                 break;
             }
@@ -133,9 +133,9 @@ namespace fess.Graphics
             var angle = Math.Atan2(direction.Y, direction.X);
             if (angle < 0)
                 angle += Math.PI * 2;
-            if (Math.Abs(angle - Math.PI / 4) < 0.001 || Math.Abs(angle - 3.9269908169872414) < 0.001) {
+            if (Math.Abs(angle - Math.PI / 4) < 0.001 || Math.Abs(angle - Math.PI * 5 / 4) < 0.001) {
                 angle -= 0.005;
-            } else if (Math.Abs(angle - 2.356194490192345) < 0.001 || Math.Abs(angle - 5.497787143782138) < 0.001) {
+            } else if (Math.Abs(angle - Math.PI * 3 / 4) < 0.001 || Math.Abs(angle - Math.PI * 7 / 4) < 0.001) {
                 angle += 0.005;
             }
             var current = (int)Math.Floor((angle  + Math.PI / 4) / Math.PI * 2) % 4;

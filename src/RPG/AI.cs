@@ -34,7 +34,7 @@ namespace fess
 		/// <summary>
 		/// Moves the character and performs other AI actions.
 		/// </summary>
-		/// <param name="time">Time passed since previous update.</param>
+		/// <param name="time">The game's time.</param>
 		/// <returns>
 		/// True if the AI is working, false if it has finished and cannot be updated anymore.
 		/// </returns>

@@ -59,7 +59,7 @@ namespace fess.RPG
         public bool Update(TimeSpan time)
         {
             bool shouldCancel = (character.Character.Position -
-                                 character.Map.game.fess.Character.Position).Length() > 90 + 20;
+                                 character.Map.game.fess.Character.Position).Length() > ai.FarDist + 20;
 
             if (cancel || shouldCancel || (dialog.Count == 0 && nextLine <= time))
             {
